@@ -197,4 +197,21 @@ public partial class Cell : MonoBehaviour
         if (cursorScript == null)
             cursorScript = GameObject.FindGameObjectWithTag("Cursor Helper Icon").GetComponent<CursorScript>();
     }
+
+    /// <summary>
+    /// Fills adjacentCells from the Game Manager's Cells, which hold the grid row by row from the
+    /// top-left, seven wide. Past the board's edge a slot keeps its id, a null cell and an index of -1.
+    /// </summary>
+    private void FindAdjacentCells()
+    {
+        const int width = 7;
+        int height = gameManager.Cells.Length / width;
+        for (CellID id = CellID.UpLeft; id < CellID.Count; id++)
+        {
+            int block = (int)id < 4 ? (int)id : (int)id + 1; //Position in the 3x3 block around this cell, skipping its centre
+            int row = Index / width + block / 3 - 1, column = Index % width + block % 3 - 1;
+            int index = (row >= 0 && row < height && column >= 0 && column < width) ? row * width + column : -1;
+            adjacentCells[(int)id] = new AdjacentCell { cell = index == -1 ? null : gameManager.Cells[index], index = index, id = id };
+        }
+    }
 }

@@ -58,7 +58,7 @@ public class CursorScript : NetworkBehaviour
     /// <summary>
     /// A null sprite hides the icon and leaves the previous sprite in place.
     /// </summary>
-    public void ChangeHelperIcon(Sprite cursorIcon)
+    public void ChangeHelperIcon(Sprite cursorIcon = null)
     {
         // New icon is null/empty.
         if (cursorIcon == null)

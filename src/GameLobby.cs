@@ -562,7 +562,7 @@ public class GameLobby : NetworkBehaviour
             ConnectedPlayers.Remove(disconnectedClientsNetworkId);  // Remove connected client from network ID/lobby index DB
         }
 
-        foreach (Player player in ConnectedLobby.Players)
+        foreach (Unity.Services.Lobbies.Models.Player player in ConnectedLobby.Players)
         {
             // Make sure this disconnected client previously connected to the lobby
             if (player.Data == null || !player.Data.ContainsKey(PlayersNetworkIdKey) ||

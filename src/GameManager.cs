@@ -669,7 +669,7 @@ public class GameManager : NetworkBehaviour
                     }
 
 
-                    if (k != (int)Cell.Directions.Up && k != (int)Cell.Directions.Left && k != (int)Cell.Directions.Down && k != (int)Cell.Directions.Right)
+                    if (k != (int)Cell.CellID.Up && k != (int)Cell.CellID.Left && k != (int)Cell.CellID.Down && k != (int)Cell.CellID.Right)
                     {
                         continue;
                     }

@@ -398,8 +398,8 @@ public class LobbyMenu : Menu {
         if (gameLobby.ConnectedLobby == null) { return; }
 
         connectedLobbyName.text = "Name: " + gameLobby.ConnectedLobby.Name;
-        List<Player> lobbyPlayers = gameLobby.ConnectedLobby.Players;
-        foreach (Player player in lobbyPlayers) {
+        List<Unity.Services.Lobbies.Models.Player> lobbyPlayers = gameLobby.ConnectedLobby.Players;
+        foreach (Unity.Services.Lobbies.Models.Player player in lobbyPlayers) {
             // Players whose name or network ID data has not arrived yet are skipped until the next
             // refresh.
             if (player.Data == null || !player.Data.ContainsKey(gameLobby.PlayerNameKey) || !player.Data.ContainsKey(gameLobby.PlayersNetworkIdKey)) {

@@ -339,9 +339,9 @@ public class Player : NetworkBehaviour
   {
     FindComponents();
 
-    PowerUpStateChanged.AddListener(mutatorManager.BridgeGapPowerUp.PowerUpStateChanged);
-    PowerUpStateChanged.AddListener(mutatorManager.BombPowerUp.PowerUpStateChanged);
-    PowerUpStateChanged.AddListener(mutatorManager.FlingPowerUp.PowerUpStateChanged);
+    PowerUpStateChanged.AddListener(((IInteractiveMutator)mutatorManager.BridgeGapPowerUp).PowerUpStateChanged);
+    PowerUpStateChanged.AddListener(((IInteractiveMutator)mutatorManager.BombPowerUp).PowerUpStateChanged);
+    PowerUpStateChanged.AddListener(((IInteractiveMutator)mutatorManager.FlingPowerUp).PowerUpStateChanged);
 
     PowerUpStateChanged.AddListener(FindAnyObjectByType<SelectionWheel>(FindObjectsInactive.Include).PowerUpStateChanged);
   }

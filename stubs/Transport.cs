@@ -1,0 +1,156 @@
+// Stand-in for Unity Transport (Unity.Networking.Transport and Unity.Networking.Transport.Relay):
+// plain, one process, no network; see ../shared/standin.md. Only what src/ calls. Drivers,
+// connections, settings, end points and relay data hold state only (created, bound, listening,
+// connected, disposed) and send nothing.
+using Unity.Networking.Transport.Relay;
+using Unity.Services.Relay.Models;
+
+namespace Unity.Networking.Transport
+{
+    /// <summary>Any IPv4 address, no port: holds nothing.</summary>
+    public struct NetworkEndPoint
+    {
+        public static NetworkEndPoint AnyIpv4 => default;
+    }
+
+    /// <summary>Driver settings: holds the relay parameters it is given.</summary>
+    public class NetworkSettings
+    {
+        internal RelayServerData relayServerData;
+        internal int relayConnectionTimeMS;
+
+        public NetworkSettings WithRelayParameters(ref RelayServerData serverData, int relayConnectionTimeMS)
+        {
+            relayServerData = serverData;
+            this.relayConnectionTimeMS = relayConnectionTimeMS;
+            return this;
+        }
+    }
+
+    /// <summary>
+    /// What ScheduleUpdate answers (the engine's job handle, which src/ never names): there is no
+    /// job, so Complete returns at once.
+    /// </summary>
+    public struct JobHandle
+    {
+        public void Complete() { }
+    }
+
+    /// <summary>A driver: created by Create, then bound, listening; Dispose ends it. Answers 0 for success.</summary>
+    public class NetworkDriver
+    {
+        internal NetworkSettings settings;
+        internal bool listening;
+
+        public bool IsCreated { get; private set; }
+        public bool Bound { get; private set; }
+
+        public static NetworkDriver Create(NetworkSettings settings)
+        {
+            return new NetworkDriver { IsCreated = true, settings = settings };
+        }
+
+        public int Bind(NetworkEndPoint endpoint)
+        {
+            if (!IsCreated)
+            {
+                return -1;
+            }
+            Bound = true;
+            return 0;
+        }
+
+        public int Listen()
+        {
+            if (!Bound)
+            {
+                return -1;
+            }
+            listening = true;
+            return 0;
+        }
+
+        /// <summary>A new connection, marked connected while this driver lives; nothing is sent.</summary>
+        public NetworkConnection Connect()
+        {
+            return IsCreated ? new NetworkConnection(true) : new NetworkConnection();
+        }
+
+        public int Disconnect(NetworkConnection connection)
+        {
+            if (connection == null || !connection.connected)
+            {
+                return -1;
+            }
+            connection.connected = false;
+            return 0;
+        }
+
+        public JobHandle ScheduleUpdate() => default;
+
+        public void Dispose()
+        {
+            IsCreated = false;
+            Bound = false;
+            listening = false;
+        }
+    }
+
+    /// <summary>A connection: created by a driver's Connect; Disconnect marks it no longer connected.</summary>
+    public class NetworkConnection
+    {
+        internal bool connected;
+
+        public NetworkConnection() { }
+
+        internal NetworkConnection(bool created)
+        {
+            IsCreated = created;
+            connected = created;
+        }
+
+        public bool IsCreated { get; }
+
+        public int Disconnect(NetworkDriver driver)
+        {
+            return driver == null ? -1 : driver.Disconnect(this);
+        }
+    }
+}
+
+namespace Unity.Networking.Transport.Relay
+{
+    /// <summary>The relay server's address and the allocation's bytes, taken from an allocation.</summary>
+    public struct RelayServerData
+    {
+        internal string address;
+        internal ushort port;
+        internal byte[] allocationIdBytes;
+        internal byte[] key;
+        internal byte[] connectionData;
+        internal byte[] hostConnectionData;
+        internal string connectionType;
+
+        public RelayServerData(Allocation allocation, string connectionType)
+        {
+            address = allocation.RelayServer.IpV4;
+            port = (ushort)allocation.RelayServer.Port;
+            allocationIdBytes = allocation.AllocationIdBytes;
+            key = allocation.Key;
+            connectionData = allocation.ConnectionData;
+            hostConnectionData = allocation.ConnectionData;
+            this.connectionType = connectionType;
+        }
+
+        public RelayServerData(JoinAllocation allocation, string connectionType)
+        {
+            address = allocation.RelayServer.IpV4;
+            port = (ushort)allocation.RelayServer.Port;
+            allocationIdBytes = allocation.AllocationIdBytes;
+            key = allocation.Key;
+            connectionData = allocation.ConnectionData;
+            hostConnectionData = allocation.HostConnectionData;
+            this.connectionType = connectionType;
+        }
+    }
+}
