@@ -615,6 +615,8 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
         }
 
         DisableRedundantComponents();
+
+        PlaySpawnSound();
     }
 
     protected virtual void Start()

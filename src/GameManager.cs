@@ -220,8 +220,24 @@ public class GameManager : NetworkBehaviour
         GetGroupOutline();
     }
 
+    private void RemoveGroupBorders()
+    {
+        var node = groupBorder.First;
+        while(groupBorder.Count > 0)
+        {
+            Destroy(node.Value);
+            groupBorder.Remove(node);
+            node = groupBorder.First;
+        }
+    }
+
+    /// <summary>
+    /// Removes the borders drawn before, then draws one along each group's outline.
+    /// </summary>
     public void DrawBorder()
     {
+        RemoveGroupBorders();
+
         if (Player.LastScorer == Cross)
         {
             tileBorder.GetComponent<Image>().color = Color.red;
@@ -322,10 +338,16 @@ public class GameManager : NetworkBehaviour
 
         if (!MatchmakingSystem.IsOnline)
         {
+            MergeTileGroups();
+            GetGroupOutline();
+            DrawBorder();
             EndTurnEvent.Invoke();
         }
         else if (MatchmakingSystem.IsHostClient)
         {
+            MergeTileGroupsClientRpc();
+            GetGroupOutlineClientRpc();
+            DrawBorderClientRpc();
             EndTurnClientRpc();
         }
     }
@@ -442,13 +464,7 @@ public class GameManager : NetworkBehaviour
 
         MutatorNamespace.IInteractiveMutator.ResetStaticVariables();
 
-        var node = groupBorder.First;
-        while(groupBorder.Count > 0)
-        {
-            Destroy(node.Value);
-            groupBorder.Remove(node);
-            node = groupBorder.First;
-        }
+        RemoveGroupBorders();
 
         for (int gCount = 0; gCount < cellGroups.Length; gCount++)
         {

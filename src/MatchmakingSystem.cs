@@ -256,11 +256,11 @@ public class MatchmakingSystem : NetworkBehaviour
 
         List<Lobby> openLobbies = await SearchForLobby(lobbyName, QueryFilter.OpOptions.EQ);
 
-        foreach (Lobby lobby in openLobbies)
+        foreach (Lobby openLobby in openLobbies)
         {
             // Names are compared case-insensitively, so "Arena" and "arena" count as the same
             // lobby.
-            if (lobby.Name.ToLower() == lobbyName.ToLower())
+            if (openLobby.Name.ToLower() == lobbyName.ToLower())
             {
                 errorMessage.SetMessage("The lobby name is being used by another lobby. Please enter a different name.");
                 lobbyMenu.StartCreateLobbyCooldown();

@@ -83,6 +83,7 @@ namespace UnityEngine
 
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
     public enum ForceMode2D { Force, Impulse }
+    public enum CollisionDetectionMode2D { Discrete, Continuous }
     [System.Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4 }
     public enum JointBreakAction2D { Ignore, CallbackOnly, Disable, Destroy }
 
@@ -96,6 +97,7 @@ namespace UnityEngine
         public Vector2 velocity { get; set; }
         public float angularVelocity { get; set; }
         public RigidbodyConstraints2D constraints { get; set; }
+        public CollisionDetectionMode2D collisionDetectionMode { get; set; }
         public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
         public void MovePosition(Vector2 target) => position = target;

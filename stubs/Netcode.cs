@@ -41,28 +41,19 @@ namespace Unity.Netcode
 
         private void Awake()
         {
-            if (Singleton == null)
-            {
-                Singleton = this;
-            }
+            if (Singleton == null) { Singleton = this; }
             DontDestroyOnLoad(gameObject);
         }
 
         private void OnDestroy()
         {
-            if (ReferenceEquals(Singleton, this))
-            {
-                Singleton = null;
-            }
+            if (ReferenceEquals(Singleton, this)) { Singleton = null; }
         }
 
         /// <summary>Listening server, host and client; client 0 connects and owns the scene's NetworkObjects.</summary>
         public bool StartHost()
         {
-            if (IsListening)
-            {
-                return false;
-            }
+            if (IsListening) { return false; }
             IsListening = IsServer = IsHost = IsClient = true;
             connectedClients.Add(new NetworkClient(this, ServerClientId));
             SpawnSceneObjects();
@@ -73,10 +64,7 @@ namespace Unity.Netcode
         /// <summary>A listening client; there is no server to answer it, so nothing connects.</summary>
         public bool StartClient()
         {
-            if (IsListening)
-            {
-                return false;
-            }
+            if (IsListening) { return false; }
             IsListening = IsClient = true;
             return true;
         }
@@ -85,13 +73,7 @@ namespace Unity.Netcode
         {
             IsListening = IsServer = IsHost = IsClient = false;
             connectedClients.Clear();
-            foreach (NetworkObject spawned in spawnedObjects)
-            {
-                if (spawned != null)
-                {
-                    spawned.IsSpawned = false;
-                }
-            }
+            foreach (NetworkObject spawned in spawnedObjects.Where(o => o != null)) { spawned.IsSpawned = false; }
             spawnedObjects.Clear();
         }
 
@@ -99,20 +81,14 @@ namespace Unity.Netcode
         public void DisconnectClient(ulong clientId)
         {
             NetworkClient client = connectedClients.FirstOrDefault(c => c.ClientId == clientId);
-            if (!IsServer || client == null)
-            {
-                return;
-            }
+            if (!IsServer || client == null) { return; }
             connectedClients.Remove(client);
             OnClientDisconnectCallback?.Invoke(clientId);
         }
 
         internal void SpawnSceneObjects()
         {
-            foreach (NetworkObject networkObject in FindObjectsByType<NetworkObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
-            {
-                networkObject.SpawnIn(this);
-            }
+            foreach (NetworkObject found in FindObjectsByType<NetworkObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)) { found.SpawnIn(this); }
         }
     }
 
@@ -166,23 +142,13 @@ namespace Unity.Netcode
         /// </summary>
         public SceneEventProgressStatus LoadScene(string sceneName, LoadSceneMode loadSceneMode)
         {
-            if (!OnListeningServer)
-            {
-                return SceneEventProgressStatus.ServerOnlyAction;
-            }
-
+            if (!OnListeningServer) { return SceneEventProgressStatus.ServerOnlyAction; }
             UnityAction<Scene, LoadSceneMode> loaded = null;
             loaded = (scene, mode) =>
             {
-                if (scene.name != sceneName)
-                {
-                    return;
-                }
+                if (scene.name != sceneName) { return; }
                 UnityEngine.SceneManagement.SceneManager.sceneLoaded -= loaded;
-                if (!OnListeningServer)
-                {
-                    return;
-                }
+                if (!OnListeningServer) { return; }
                 manager.SpawnSceneObjects();
                 List<ulong> completed = manager.ConnectedClientsList.Select(c => c.ClientId).ToList();
                 OnLoadEventCompleted?.Invoke(sceneName, loadSceneMode, completed, new List<ulong>());
@@ -195,10 +161,7 @@ namespace Unity.Netcode
         /// <summary>On a listening server, unloads through the engine; elsewhere refuses.</summary>
         public SceneEventProgressStatus UnloadScene(Scene scene)
         {
-            if (!OnListeningServer)
-            {
-                return SceneEventProgressStatus.ServerOnlyAction;
-            }
+            if (!OnListeningServer) { return SceneEventProgressStatus.ServerOnlyAction; }
             UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(scene);
             return SceneEventProgressStatus.Started;
         }
@@ -210,26 +173,14 @@ namespace Unity.Netcode
         internal bool IsSpawned { get; set; }
 
         /// <summary>Marks it spawned (owned by the server's client) and calls OnNetworkSpawn on its NetworkBehaviours.</summary>
-        public void Spawn(bool destroyWithScene = false)
-        {
-            SpawnIn(NetworkManager.Singleton);
-        }
+        public void Spawn(bool destroyWithScene = false) => SpawnIn(NetworkManager.Singleton);
 
         internal void SpawnIn(NetworkManager manager)
         {
-            if (IsSpawned)
-            {
-                return;
-            }
+            if (IsSpawned) { return; }
             IsSpawned = true;
-            if (manager != null)
-            {
-                manager.spawnedObjects.Add(this);
-            }
-            foreach (NetworkBehaviour behaviour in GetComponents<NetworkBehaviour>())
-            {
-                behaviour.OnNetworkSpawn();
-            }
+            if (manager != null) { manager.spawnedObjects.Add(this); }
+            foreach (NetworkBehaviour behaviour in GetComponents<NetworkBehaviour>()) { behaviour.OnNetworkSpawn(); }
         }
     }
 
@@ -253,20 +204,14 @@ namespace Unity.Netcode
 
         private T value;
 
-        public NetworkVariable(T value = default)
-        {
-            this.value = value;
-        }
+        public NetworkVariable(T value = default) { this.value = value; }
 
         public T Value
         {
             get => value;
             set
             {
-                if (EqualityComparer<T>.Default.Equals(this.value, value))
-                {
-                    return;
-                }
+                if (EqualityComparer<T>.Default.Equals(this.value, value)) { return; }
                 T previous = this.value;
                 this.value = value;
                 OnValueChanged?.Invoke(previous, value);

@@ -8,10 +8,7 @@ using Unity.Services.Relay.Models;
 namespace Unity.Networking.Transport
 {
     /// <summary>Any IPv4 address, no port: holds nothing.</summary>
-    public struct NetworkEndPoint
-    {
-        public static NetworkEndPoint AnyIpv4 => default;
-    }
+    public struct NetworkEndPoint { public static NetworkEndPoint AnyIpv4 => default; }
 
     /// <summary>Driver settings: holds the relay parameters it is given.</summary>
     public class NetworkSettings
@@ -31,10 +28,7 @@ namespace Unity.Networking.Transport
     /// What ScheduleUpdate answers (the engine's job handle, which src/ never names): there is no
     /// job, so Complete returns at once.
     /// </summary>
-    public struct JobHandle
-    {
-        public void Complete() { }
-    }
+    public struct JobHandle { public void Complete() { } }
 
     /// <summary>A driver: created by Create, then bound, listening; Dispose ends it. Answers 0 for success.</summary>
     public class NetworkDriver
@@ -45,43 +39,26 @@ namespace Unity.Networking.Transport
         public bool IsCreated { get; private set; }
         public bool Bound { get; private set; }
 
-        public static NetworkDriver Create(NetworkSettings settings)
-        {
-            return new NetworkDriver { IsCreated = true, settings = settings };
-        }
+        public static NetworkDriver Create(NetworkSettings settings) => new NetworkDriver { IsCreated = true, settings = settings };
 
         public int Bind(NetworkEndPoint endpoint)
         {
-            if (!IsCreated)
-            {
-                return -1;
-            }
-            Bound = true;
-            return 0;
+            Bound = IsCreated;
+            return Bound ? 0 : -1;
         }
 
         public int Listen()
         {
-            if (!Bound)
-            {
-                return -1;
-            }
-            listening = true;
-            return 0;
+            listening = Bound;
+            return listening ? 0 : -1;
         }
 
-        /// <summary>A new connection, marked connected while this driver lives; nothing is sent.</summary>
-        public NetworkConnection Connect()
-        {
-            return IsCreated ? new NetworkConnection(true) : new NetworkConnection();
-        }
+        /// <summary>A new connection, marked connected (when this driver is created); nothing is sent.</summary>
+        public NetworkConnection Connect() => new NetworkConnection(IsCreated);
 
         public int Disconnect(NetworkConnection connection)
         {
-            if (connection == null || !connection.connected)
-            {
-                return -1;
-            }
+            if (connection == null || !connection.connected) { return -1; }
             connection.connected = false;
             return 0;
         }
@@ -102,19 +79,11 @@ namespace Unity.Networking.Transport
         internal bool connected;
 
         public NetworkConnection() { }
-
-        internal NetworkConnection(bool created)
-        {
-            IsCreated = created;
-            connected = created;
-        }
+        internal NetworkConnection(bool created) { IsCreated = connected = created; }
 
         public bool IsCreated { get; }
 
-        public int Disconnect(NetworkDriver driver)
-        {
-            return driver == null ? -1 : driver.Disconnect(this);
-        }
+        public int Disconnect(NetworkDriver driver) => driver == null ? -1 : driver.Disconnect(this);
     }
 }
 
@@ -132,24 +101,19 @@ namespace Unity.Networking.Transport.Relay
         internal string connectionType;
 
         public RelayServerData(Allocation allocation, string connectionType)
-        {
-            address = allocation.RelayServer.IpV4;
-            port = (ushort)allocation.RelayServer.Port;
-            allocationIdBytes = allocation.AllocationIdBytes;
-            key = allocation.Key;
-            connectionData = allocation.ConnectionData;
-            hostConnectionData = allocation.ConnectionData;
-            this.connectionType = connectionType;
-        }
+            : this(allocation.RelayServer, allocation.AllocationIdBytes, allocation.Key, allocation.ConnectionData, allocation.ConnectionData, connectionType) { }
 
         public RelayServerData(JoinAllocation allocation, string connectionType)
+            : this(allocation.RelayServer, allocation.AllocationIdBytes, allocation.Key, allocation.ConnectionData, allocation.HostConnectionData, connectionType) { }
+
+        private RelayServerData(RelayServer server, byte[] allocationIdBytes, byte[] key, byte[] connectionData, byte[] hostConnectionData, string connectionType)
         {
-            address = allocation.RelayServer.IpV4;
-            port = (ushort)allocation.RelayServer.Port;
-            allocationIdBytes = allocation.AllocationIdBytes;
-            key = allocation.Key;
-            connectionData = allocation.ConnectionData;
-            hostConnectionData = allocation.HostConnectionData;
+            address = server.IpV4;
+            port = (ushort)server.Port;
+            this.allocationIdBytes = allocationIdBytes;
+            this.key = key;
+            this.connectionData = connectionData;
+            this.hostConnectionData = hostConnectionData;
             this.connectionType = connectionType;
         }
     }
