@@ -154,6 +154,8 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
         {
             parentTile.RemoveCounter();
             parentTile = null;
+            // Destruction lands after the frame's tile refresh, so the freed cell is refreshed here.
+            if (gameManager) { gameManager.UpdateTileStates(); }
         }
 
         if (IsTethered && tetherInterface != null)
