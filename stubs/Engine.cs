@@ -25,7 +25,6 @@ namespace UnityEngine
         internal bool destroyed;
         public string name { get; set; } = "";
 
-        public int GetInstanceID() => instanceId;
         public override string ToString() => name;
         public override int GetHashCode() => instanceId;
         public override bool Equals(object other) => other == null ? !Alive(this) : ReferenceEquals(this, other);
@@ -152,8 +151,6 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag) =>
             Engine.SceneObjects(false).FirstOrDefault(go => go.tag == tag);
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            Engine.SceneObjects(false).Where(go => go.tag == tag).ToArray();
     }
 
     /// <summary>A part of a game object.</summary>
@@ -177,7 +174,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     /// <summary>A handle to a running coroutine.</summary>
@@ -235,7 +231,6 @@ namespace UnityEngine
         {
             foreach (Coroutine c in Engine.coroutines.Where(c => ReferenceEquals(c.owner, this))) { c.done = true; }
         }
-        public static void print(object message) => Debug.Log(message);
     }
 
     /// <summary>
@@ -507,7 +502,6 @@ namespace UnityEngine
         public Transform parent { get => parentTransform; set => SetParent(value); }
         public Transform root => parentTransform == null ? this : parentTransform.root;
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 position
@@ -528,7 +522,6 @@ namespace UnityEngine
             if (worldPositionStays) { position = world; }
         }
         public void Translate(Vector3 translation) => position += translation;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
     }
 
     /// <summary>A transform with a size, centred on its position, for UI layout and hit tests.</summary>

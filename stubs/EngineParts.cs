@@ -17,8 +17,7 @@ namespace UnityEngine
     {
         public Rect rect { get; private set; }
         public Rect textureRect => rect;
-        public Texture2D texture { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { rect = rect };
     }
 
     public class Material : Object { }
@@ -36,13 +35,6 @@ namespace UnityEngine
             isPlaying = true;
             LastPlayed = clip;
         }
-        public void PlayOneShot(AudioClip oneShot)
-        {
-            isPlaying = true;
-            LastPlayed = oneShot;
-        }
-        public void PlayOneShot(AudioClip oneShot, float volumeScale) => PlayOneShot(oneShot);
-        public void Stop() => isPlaying = false;
     }
 
     public class Renderer : Component
@@ -60,7 +52,6 @@ namespace UnityEngine
     public class TrailRenderer : Renderer
     {
         public bool emitting { get; set; } = true;
-        public void Clear() { }
     }
     public class LineRenderer : Renderer
     {
@@ -78,7 +69,6 @@ namespace UnityEngine
             set => System.Array.Resize(ref points, System.Math.Max(0, value));
         }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
     }
 
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
@@ -92,13 +82,10 @@ namespace UnityEngine
         public RigidbodyType2D bodyType { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; }
         public float gravityScale { get; set; } = 1f;
         public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
         public RigidbodyConstraints2D constraints { get; set; }
         public CollisionDetectionMode2D collisionDetectionMode { get; set; }
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
         public void MovePosition(Vector2 target) => position = target;
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
@@ -110,14 +97,13 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Rigidbody2D attachedRigidbody => GetComponent<Rigidbody2D>();
     }
 
     /// <summary>A box centred on its object, whose overlaps with trigger boxes are reported to the body's scripts.</summary>
     public class BoxCollider2D : Collider2D
     {
         private static readonly HashSet<(BoxCollider2D, BoxCollider2D)> touching = new HashSet<(BoxCollider2D, BoxCollider2D)>();
-        public Vector2 size { get; set; } = Vector2.one;
+        public Vector2 size { get; set; } = new Vector2(1, 1);
         public Vector2 offset { get; set; }
 
         static BoxCollider2D() { Engine.PhysicsStep += ReportTriggers; }
@@ -155,7 +141,6 @@ namespace UnityEngine
         public Rigidbody2D connectedBody { get; set; }
         public float breakForce { get; set; } = float.PositiveInfinity;
         public JointBreakAction2D breakAction { get; set; } = JointBreakAction2D.Destroy;
-        public bool enableCollision { get; set; }
     }
     public class SpringJoint2D : Joint2D
     {

@@ -16,14 +16,11 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal abstract UnityEventBase Copy();
-        public abstract void RemoveAllListeners();
     }
     public abstract class UnityEventOf<TAction> : UnityEventBase where TAction : System.Delegate
     {
         protected List<TAction> listeners = new List<TAction>();
         public void AddListener(TAction call) => listeners.Add(call);
-        public void RemoveListener(TAction call) => listeners.Remove(call);
-        public override void RemoveAllListeners() => listeners.Clear();
         internal override UnityEventBase Copy()
         {
             var copy = (UnityEventOf<TAction>)MemberwiseClone();
@@ -67,8 +64,7 @@ namespace UnityEngine.UI
     public class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image ?? GetComponent<Image>(); set => targetGraphic = value; }
+        public Image image => GetComponent<Image>();
     }
     public class Button : Selectable
     {
@@ -90,7 +86,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-        public void SetIsOnWithoutNotify(bool value) => on = value;
     }
     public class Slider : Selectable
     {
@@ -134,7 +129,7 @@ namespace UnityEngine.UI
 
     public class RectOffset
     {
-        public int left, right, top, bottom;
+        public int right;
     }
     public class GridLayoutGroup : Behaviour
     {
