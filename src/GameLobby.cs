@@ -351,6 +351,8 @@ public class GameLobby : NetworkBehaviour
 
             // Connect delegates
             DisconnectFromLobby = Disconnect;
+            // CompletedLoadingScene runs Awake again, so the handler is taken off before it is added.
+            SceneManager.sceneLoaded -= CompletedLoadingScene;
             SceneManager.sceneLoaded += CompletedLoadingScene;
 
             // Don't destroy GameLobby on new scenes

@@ -559,6 +559,9 @@ public class MatchmakingSystem : NetworkBehaviour
             gameLobby.DisconnectFromLobby();
         }
 
+        // Leaving stops the host or client, so a later host or join starts afresh.
+        NetworkShutdown();
+
         IsHostClient = false;
         IsJoiningClient = false;
         PlayerIndex = 0;

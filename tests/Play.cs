@@ -1,5 +1,9 @@
 // Drives the game through the start (example/Host), as a player's typed commands do.
+using System;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -7,11 +11,30 @@ using Xunit;
 
 public static class Play
 {
-    /// <summary>A fresh start on the main menu, with fixed random numbers.</summary>
+    /// <summary>The game's static fields with the values they start a process with.</summary>
+    private static readonly (FieldInfo field, object value)[] initialStatics = typeof(GameManager).Assembly.GetTypes()
+        .Where(type => !type.ContainsGenericParameters)
+        .SelectMany(type =>
+        {
+            RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            return type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+        })
+        .Where(field => !field.IsLiteral && !field.IsInitOnly)
+        .Select(field => (field, field.GetValue(null))).ToArray();
+
+    /// <summary>
+    /// A fresh start on the main menu, with fixed random numbers and the game's static state as a new
+    /// process has it.
+    /// </summary>
     public static Host Start(int seed = 1)
     {
         UnityEngine.Debug.Quiet = true;
         UnityEngine.Random.InitState(seed);
+        Time.timeScale = 1f;
+        foreach ((FieldInfo field, object value) in initialStatics)
+        {
+            field.SetValue(null, value is ICollection ? Activator.CreateInstance(value.GetType()) : value);
+        }
         return new Host();
     }
 
