@@ -132,7 +132,7 @@ public class BombMutator : MutatorNamespace.Mutator, MutatorNamespace.IInteracti
     {
         // The range gives 0 to 99, so the check passes on rolls 0 through spawnChance. With 5 that
         // is 6 rolls out of 100, and even a chance of 0 still spawns on a roll of 0.
-        if (!IsEnabled || Random.Range(0, 100) > spawnChance)
+        if (!IsEnabled || Random.Range(0, 100) >= spawnChance)
         {
             return false;
         }

@@ -133,7 +133,7 @@ public class FlingMutator : Mutator, IInteractiveMutator
 
     public override bool ShouldSpawn()
     {
-        if (!IsEnabled || UnityEngine.Random.Range(0, 100) > spawnChance) return false;
+        if (!IsEnabled || UnityEngine.Random.Range(0, 100) >= spawnChance) return false;
 
         return true;
     }

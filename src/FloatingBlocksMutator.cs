@@ -61,7 +61,7 @@ public class FloatingBlocksMutator : Mutator, IMutatorSlider
         int usedCells = 0;
         int spawnCap = (int)(gameManager.Cells.Length * (currentSpawnPercentage / 100));
 
-        while (usedCells <= spawnCap)
+        while (usedCells < spawnCap)
         {
             int position = UnityEngine.Random.Range(0, gameManager.Cells.Length);
 

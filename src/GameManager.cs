@@ -401,6 +401,9 @@ public class GameManager : NetworkBehaviour
         }
 
         Time.timeScale = 1.3f;
+
+        // The interactive mutators' cache still points at the previous match's scene objects.
+        MutatorNamespace.IInteractiveMutator.ResetStaticVariables();
     }
 
     /// <summary>
@@ -468,6 +471,10 @@ public class GameManager : NetworkBehaviour
 
         for (int gCount = 0; gCount < cellGroups.Length; gCount++)
         {
+            if (cellGroups[gCount] == null)
+            {
+                continue;
+            }
             for (int cCount = 0; cCount < cellGroups[gCount].Length; cCount++)
             {
                 if (cellGroups[gCount][cCount])

@@ -249,7 +249,7 @@ namespace UnityEngine
         /// <summary>Seconds that each frame lasts, unscaled.</summary>
         public const float FrameTime = 1f / 60f;
         /// <summary>True once Application.Quit was called.</summary>
-        public static bool QuitRequested { get; internal set; }
+        public static bool QuitRequested { get; set; }
         /// <summary>The frames run so far.</summary>
         public static int FrameCount { get; private set; }
 

@@ -31,6 +31,7 @@ public static class Play
         UnityEngine.Debug.Quiet = true;
         UnityEngine.Random.InitState(seed);
         Time.timeScale = 1f;
+        Engine.QuitRequested = false;
         foreach ((FieldInfo field, object value) in initialStatics)
         {
             field.SetValue(null, value is ICollection ? Activator.CreateInstance(value.GetType()) : value);
