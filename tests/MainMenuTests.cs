@@ -39,15 +39,16 @@ public class MainMenuTests
         host.Run("click Options Back");
         Assert.Equal(0.4f, PlayerPrefs.GetFloat("SFX Volume"), 3);
 
-        OptionsMenu.SFXVolume = 1f; // a new run: only the saved value is left
-        host = Play.Start();
+        host = Play.Start(); // a new run: only the saved value is left
         host.Run("click Options");
         Assert.Equal(40f, Play.Get<Slider>("SFX Volume").value, 3);
 
         host.Run("click Options Back");
         OptionsMenu.SFXVolume = 1f;
         host.Run("click Play", "click Play Local", "click Cell 0,5");
-        Assert.Equal(0.4f, Play.Cell(0, 5).Counter.GetComponent<AudioSource>().volume, 3); // loaded by the Pause menu
+        AudioSource spawnSound = Play.Cell(0, 5).Counter.GetComponent<AudioSource>();
+        Assert.Equal("counter spawned", spawnSound.LastPlayed.name);
+        Assert.Equal(0.4f, spawnSound.volume, 3); // loaded by the Pause menu
 
         PlayerPrefs.SetFloat("SFX Volume", 1f);
         OptionsMenu.SFXVolume = 1f;
