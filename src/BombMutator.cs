@@ -130,8 +130,8 @@ public class BombMutator : MutatorNamespace.Mutator, MutatorNamespace.IInteracti
     #endregion
     public override bool ShouldSpawn()
     {
-        // The range gives 0 to 99, so the check passes on rolls 0 through spawnChance. With 5 that
-        // is 6 rolls out of 100, and even a chance of 0 still spawns on a roll of 0.
+        // The range gives 0 to 99, so the check passes on rolls below spawnChance: with 5 that is 5
+        // rolls out of 100, and a chance of 0 never spawns.
         if (!IsEnabled || Random.Range(0, 100) >= spawnChance)
         {
             return false;

@@ -142,7 +142,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
     public override bool ShouldSpawn()
     {
         // The slider value is a float compared with an integer roll of 0 to 99. A slider at 0
-        // still spawns on a roll of 0, and any value of 99 or more always spawns.
+        // never spawns, and any value over 99 always spawns.
         if (!IsEnabled || Random.Range(0, 100) >= spawnChance)
         {
             return false;
