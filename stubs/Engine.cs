@@ -48,22 +48,23 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
-            GameObject copy = Engine.Clone(source, parent);
-            if (worldPositionStays) { copy.transform.position = source.transform.position; }
-            Engine.WakeUp(copy);
-            return original is GameObject ? (T)(Object)copy : (T)(Object)copy.GetComponent(original.GetType());
-        }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
+            Copy(original, parent, copy => { if (worldPositionStays) { copy.transform.position = SourceOf(original).transform.position; } });
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Instantiate(original, position, rotation, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
+            Copy(original, parent, copy =>
+            {
+                copy.transform.position = position;
+                copy.transform.rotation = rotation;
+            });
+
+        private static GameObject SourceOf(Object original) => original as GameObject ?? ((Component)original).gameObject;
+        /// <summary>Copies the original's object under the parent, places it, wakes it and answers the copy of the original.</summary>
+        private static T Copy<T>(T original, Transform parent, Action<GameObject> place) where T : Object
         {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
-            GameObject copy = Engine.Clone(source, parent);
-            copy.transform.position = position;
-            copy.transform.rotation = rotation;
+            GameObject copy = Engine.Clone(SourceOf(original), parent);
+            place(copy);
             Engine.WakeUp(copy);
             return original is GameObject ? (T)(Object)copy : (T)(Object)copy.GetComponent(original.GetType());
         }
