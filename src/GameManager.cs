@@ -484,6 +484,12 @@ public class GameManager : NetworkBehaviour
             }
         }
         ClearGroups();
+        // Destroy lands at the end of the frame, so the cells are emptied now for the regenerated counters.
+        foreach (Cell cell in Cells)
+        {
+            cell.RemoveCounter();
+        }
+        mutatorManager.RegenerateActiveMutatorCounters();
         UpdateTileStatesLocal();
     }
 

@@ -71,6 +71,8 @@ public class GameTests
 
     private static string[] Alternating(string first, string second) => Enumerable.Range(0, 10).Select(i => i % 2 == 0 ? first : second).ToArray();
 
+    private static string Tags() => string.Join(" ", Cells.Where(c => c.Counter).Select(c => c.Counter.tag).OrderBy(t => t, StringComparer.Ordinal));
+
     private static bool Grey(Counter counter) => !counter.IsActive.Value && counter.GetComponent<SpriteRenderer>().color == Color.grey;
 
     // ---- the jobs ----
@@ -378,14 +380,22 @@ public class GameTests
             Assert.Equal(Color.black, Play.Get<Image>(name + " Bridge Gap Icon").color);
         }
         Assert.All(player.PowerUps, Assert.Null);
-        Assert.All(Cells, c => Assert.Null(c.Counter));
-        Assert.All(Cells, c => Assert.Equal(c.Index >= 35, White(c)));
+        // The enabled mutators' counters are made anew: the blocks' share of the cells and a bridge gap.
+        Assert.Equal("BridgeGap FloatingBlock FloatingBlock FloatingBlock FloatingBlock", Tags());
         Assert.Equal(0, Borders());
         Assert.Same(GM.Cross, GM.WhoseTurnIsIt);
         Assert.Equal(Alternating("cross", "circle"), Timeline());
         host.Run("click Cell 3,5");
         Assert.True(At(3, 5).CompareTag("Cross"));
         Assert.Equal(3, Borders());
+
+        // Half the board in blocks and nothing else: the new blocks may only reach the old ones' cells if those were emptied.
+        host.Run("click Bridge Gap", "click Floating Blocks", "click Reset", "slide Floating Blocks Slider 50", "click Floating Blocks");
+        Cell[] before = Cells.Where(c => c.Counter).ToArray();
+        Assert.Equal(21, before.Length);
+        host.Run("click Reset");
+        Assert.Equal(string.Join(" ", Enumerable.Repeat("FloatingBlock", 21)), Tags());
+        Assert.Contains(before, c => c.Counter);
 
         host.Run("click Quit");
         Assert.True(Engine.QuitRequested);

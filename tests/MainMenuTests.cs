@@ -18,12 +18,15 @@ public class MainMenuTests
     {
         Host host = Play.Start();
         Assert.Equal("default cursor", Cursor.Current.name);
-        Transform grid = Any("Play Menu Grid").transform;
+        Transform grid = Any("Play Menu Grid").transform, mainGrid = Any("Main Menu Grid").transform;
         float closedX = grid.position.x;
         host.Run("click Play");
         Assert.NotNull(Play.Find("Play Local"));
         Assert.Equal(closedX - 300, grid.position.x); // one level deep: one cell width to the left
-        host.Run("click Play Back", "click Play");
+        Assert.Equal(660, mainGrid.position.x); // the main menu steps aside by as much
+        host.Run("click Play Back");
+        Assert.Equal(960, mainGrid.position.x);
+        host.Run("click Play");
         Assert.Equal(closedX - 300, grid.position.x);
         host.Run("click Quit");
         Assert.True(Engine.QuitRequested);
