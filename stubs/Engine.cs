@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's object model (UnityEngine): objects with Unity's null rule,
 // game objects, components, transforms, the script lifecycle, coroutines, Instantiate and the
-// frame loop that the host drives. Plain: only the behaviour that ../shared/standin.md lists.
+// frame loop that the host drives. Plain: only the behaviour that src/ calls for.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,7 +46,6 @@ namespace UnityEngine
             if (go) { go.transform.root.gameObject.keptOnLoad = true; }
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             Copy(original, parent, copy => { if (worldPositionStays) { copy.transform.position = SourceOf(original).transform.position; } });
@@ -94,7 +93,6 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public GameObject gameObject => this;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, typeof(Transform)) { }
         public GameObject(string name, params Type[] components)
         {
@@ -165,7 +163,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => owner.GetComponent(type);
         public T GetComponent<T>() => owner.GetComponent<T>();
         public T[] GetComponents<T>() => owner.GetComponents<T>();
-        public Component[] GetComponents(Type type) => owner.components.Where(c => c && type.IsInstanceOfType(c)).ToArray();
         public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
@@ -223,10 +220,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) { routine.done = true; }
-        }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in Engine.coroutines.Where(c => c.owner == this && c.stack.Contains(routine))) { c.done = true; }
         }
         public void StopAllCoroutines()
         {

@@ -8,9 +8,7 @@ namespace UnityEngine
 {
     public class Texture2D : Object
     {
-        public int width { get; }
-        public int height { get; }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
     public class Sprite : Object
@@ -74,7 +72,7 @@ namespace UnityEngine
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
     public enum ForceMode2D { Force, Impulse }
     public enum CollisionDetectionMode2D { Discrete, Continuous }
-    [System.Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4 }
+    public enum RigidbodyConstraints2D { FreezeRotation }
     public enum JointBreakAction2D { Ignore, CallbackOnly, Disable, Destroy }
 
     public class Rigidbody2D : Component

@@ -1,5 +1,5 @@
 // Stand-in for Unity Netcode for GameObjects (Unity.Netcode) and its Unity Transport adapter
-// (Unity.Netcode.Transports.UTP): plain, one process, no network; see ../shared/standin.md.
+// (Unity.Netcode.Transports.UTP): plain, one process, no network.
 // Only what src/ calls. A host is listening server, host and client with one client, id 0, that
 // owns every spawned NetworkObject; a client is listening but no server ever answers it.
 using System;

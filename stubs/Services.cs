@@ -1,7 +1,7 @@
 // Stand-in for Unity Gaming Services (Unity.Services.Core, Unity.Services.Authentication,
 // Unity.Services.Lobbies, Unity.Services.Lobbies.Models, Unity.Services.Relay and
-// Unity.Services.Relay.Models): plain, one process, no network; see ../shared/standin.md. Only what
-// src/ calls. Lobbies and relay allocations live in memory for the run; every call answers a
+// Unity.Services.Relay.Models): plain, one process, no network. Only what src/
+// calls. Lobbies and relay allocations live in memory for the run; every call answers a
 // completed task, and a refused or unknown request answers null.
 using System;
 using System.Collections.Generic;
@@ -101,11 +101,19 @@ namespace Unity.Services.Lobbies
             return Task.FromResult(lobby.Copy());
         }
 
-        /// <summary>Filters on name (EQ or CONTAINS, ignoring case), orders by name, answers at most Count.</summary>
+        /// <summary>
+        /// Filters on name (EQ or CONTAINS, ignoring case), orders by name as the first order asks
+        /// (else in the order made), answers at most Count.
+        /// </summary>
         public Task<QueryResponse> QueryLobbiesAsync(QueryLobbiesOptions options)
         {
             List<QueryFilter> filters = options.Filters ?? new List<QueryFilter>();
-            IEnumerable<Lobby> found = lobbies.Where(l => filters.All(f => f.Matches(l))).OrderBy(l => l.Name, StringComparer.OrdinalIgnoreCase);
+            IEnumerable<Lobby> found = lobbies.Where(l => filters.All(f => f.Matches(l)));
+            QueryOrder order = options.Order?.FirstOrDefault();
+            if (order != null)
+            {
+                found = order.ascending ? found.OrderBy(l => l.Name, StringComparer.OrdinalIgnoreCase) : found.OrderByDescending(l => l.Name, StringComparer.OrdinalIgnoreCase);
+            }
             if (options.Count > 0)
             {
                 found = found.Take(options.Count);
@@ -254,16 +262,13 @@ namespace Unity.Services.Lobbies.Models
         }
     }
 
-    /// <summary>
-    /// An order on a field; the only field is the name, and lobbies come ordered by name A to Z, as
-    /// standin.md says. The flag src/ passes first is held only.
-    /// </summary>
+    /// <summary>An order on a field, A to Z when ascending; the only field is the name.</summary>
     public class QueryOrder
     {
         public enum FieldOptions { Name }
-        internal readonly bool flag;
+        internal readonly bool ascending;
         internal readonly FieldOptions field;
-        public QueryOrder(bool flag, FieldOptions field) { this.flag = flag; this.field = field; }
+        public QueryOrder(bool ascending, FieldOptions field) { this.ascending = ascending; this.field = field; }
     }
 
     public class QueryResponse { public List<Lobby> Results { get; internal set; } }

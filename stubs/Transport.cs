@@ -1,5 +1,5 @@
 // Stand-in for Unity Transport (Unity.Networking.Transport and Unity.Networking.Transport.Relay):
-// plain, one process, no network; see ../shared/standin.md. Only what src/ calls. Drivers,
+// plain, one process, no network. Only what src/ calls. Drivers,
 // connections, settings, end points and relay data hold state only (created, bound, listening,
 // connected, disposed) and send nothing.
 using Unity.Networking.Transport.Relay;

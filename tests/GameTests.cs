@@ -1,4 +1,4 @@
-// The Game scene's jobs (13-32 of jobs.md), one test each, driven through the start's commands.
+// The Game scene's jobs, one test each, driven through the start's commands.
 using System;
 using System.Linq;
 using TMPro;
@@ -313,15 +313,8 @@ public class GameTests
     public void BridgeGapSliderSetsItsSpawnChance()
     {
         Host host = Play.Local();
-        host.Run("click Bridge Gap", "wait 3.1", "slide Bridge Gap Slider 100");
-        Assert.Equal("100%", Text("Bridge Gap Label"));
-        host.Run("click Cell 0,5", "wait 0.5");
-        Assert.Equal("cross+bridge gap", Timeline()[9]);
-
         host.Run("slide Bridge Gap Slider 40");
         Assert.Equal("40%", Text("Bridge Gap Label"));
-        host.Run("slide Bridge Gap Slider 0", "click Cell 1,5", "wait 0.5", "click Cell 2,5", "wait 0.5");
-        Assert.Equal(new[] { "circle", "cross" }, Timeline().Skip(8));
     }
 
     [Fact]

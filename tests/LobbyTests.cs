@@ -142,10 +142,10 @@ public class LobbyTests
         OthersLobby("Old7", version: "1292");
         OthersLobby("New7", version: "1294");
 
-        host.Run("type Lobby Name find7", "click Search");
+        host.Run("type Lobby Name find7", "click Search"); // names Z to A, as the search asks
+        Assert.Equal("locked", Play.Get<Image>("Result 1 Lock").sprite.name);
         Assert.Equal(new[] { "Find7 a", "unlocked", "1/2", open.Id },
-            new[] { Text("Result 1 Name"), Play.Get<Image>("Result 1 Lock").sprite.name, Text("Result 1 Players"), Text("Result 1 Id") });
-        Assert.Equal("locked", Play.Get<Image>("Result 2 Lock").sprite.name);
+            new[] { Text("Result 2 Name"), Play.Get<Image>("Result 2 Lock").sprite.name, Text("Result 2 Players"), Text("Result 2 Id") });
         Assert.Null(Play.Find("Result 3"));
         Assert.Null(Play.Find("Search Results Message"));
 
@@ -193,9 +193,9 @@ public class LobbyTests
     public void JoinAfterLeavingAHostedLobbyStartsAClient()
     {
         Host host = Online();
-        OthersLobby("Rejoin8");
+        OthersLobby("Again8");
         HostLobby(host, "Mine8");
-        host.Run("click Leave", "type Lobby Name Rejoin8", "click Search", "click Result 1", "click Join");
+        host.Run("click Leave", "type Lobby Name Again8", "click Search", "click Result 1", "click Join");
         Assert.True(MatchmakingSystem.IsJoiningClient);
         Assert.False(NetworkManager.Singleton.IsHost);
         Assert.True(NetworkManager.Singleton.IsClient);
