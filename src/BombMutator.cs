@@ -147,7 +147,9 @@ public class BombMutator : MutatorNamespace.Mutator, MutatorNamespace.IInteracti
 
         base.GenerateCounters();
 
-        // This loop never ends if every cell already holds a counter.
+        // A board with no empty cell has no room for the bomb, so none is spawned.
+        if (System.Array.TrueForAll(gameManager.Cells, cell => cell.Counter))
+            return;
         int randomWhiteTileIndex = Random.Range(0, gameManager.Cells.Length);
         // Keep looping until the tile rolled is not already occupied by a counter
         while (gameManager.Cells[randomWhiteTileIndex].Counter)

@@ -158,7 +158,9 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
 
         base.GenerateCounters();
 
-        // This loop never ends if every cell holds a counter.
+        // A board with no empty cell has no room for the power-up, so none is spawned.
+        if (System.Array.TrueForAll(gameManager.Cells, cell => cell.Counter))
+            return;
         int randomWhiteTileIndex = Random.Range(0, gameManager.Cells.Length);
         // Keep looping until the tile rolled is not already occupied by a counter
         while (gameManager.Cells[randomWhiteTileIndex].Counter)
@@ -432,9 +434,9 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
             if (!IsTethered)
                 return;
 
-            // Each step removes the entry at i on both sides. After the first removal the count
-            // stays below the starting count, so i is stepped back every time and the loop keeps
-            // reading index 0 until the list is empty.
+            // Each step removes the entry at i on both sides. When the count drops, i is stepped
+            // back so the entry that moved into this slot is read next; an entry that stays (its
+            // partner already gone) is passed over.
             int initialTethersCount = Tethers.Count;
 
             //Untethers all counters
@@ -453,6 +455,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
 
                 if (initialTethersCount > Tethers.Count)
                     i--;
+                initialTethersCount = Tethers.Count;
             }
 
             DrawTethers();

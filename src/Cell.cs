@@ -121,14 +121,13 @@ public partial class Cell : MonoBehaviour
         // No cell below means this is the bottom row, which is always supported.
         bool cellIsCellOnEdge = !Down.cell;
 
-        // Both outcomes leave the button interactable; only the colour marks whether the move is
-        // supported.
+        // Only a supported cell can be pressed; an unsupported one is greyed and locked.
         if (noCounter && (cellIsCellOnEdge || (lowerAdjCellIsFilled && cellIsntPowerUp)))
         {
             ToggleTile(true, Color.white);
         }
         else
-            ToggleTile(true, Color.grey);
+            ToggleTile(false, Color.grey);
     }
 
     public void SetCounter(ref Counter counter) //sets a reference compared to the default getter which simply returns the Counter variable

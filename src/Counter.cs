@@ -168,6 +168,8 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
             allCounters.Remove(this);
         }
 
+        if (gameManager) { gameManager.EndTurnEvent -= MoveDown; }
+
         StopAllCoroutines();
     }
 
@@ -409,6 +411,8 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
                 {
                     movementState.Value = MovementType.Stationary;
                 }
+                IsMoving = false;
+                AreAnyCountersMoving = !HaveAllCountersStoppedMoving();
                 break;
             }
 
@@ -525,6 +529,8 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
                 // The lerp uses kinematic body settings. ChangeToStationaryState writes
                 // Stationary, and this line then overwrites it with LerpingKinematic.
                 ChangeToStationaryState();
+                if (MatchmakingSystem.IsJoiningClient) { break; }
+
                 movementState.Value = MovementType.LerpingKinematic;
                 break;
             default:
@@ -804,7 +810,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
 
     bool HasHitTopBoundary()
     {
-        bool isAwayFromParentTile = Vector2.Distance(rigidBody2D.position, mostRecentParentTile.transform.position) >= 0.0f;
+        bool isAwayFromParentTile = mostRecentParentTile && Vector2.Distance(rigidBody2D.position, mostRecentParentTile.transform.position) >= 0.0f;
 
         // check if not moving but should be moving
         if (IsMoving &&

@@ -147,6 +147,7 @@ public class FlingMutator : Mutator, IInteractiveMutator
 
         base.GenerateCounters();
 
+        if (System.Array.TrueForAll(gameManager.Cells, tile => tile.Counter)) return;
         int cell = UnityEngine.Random.Range(0, gameManager.Cells.Length);
         while (gameManager.Cells[cell].Counter)
         {

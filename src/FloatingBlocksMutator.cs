@@ -61,7 +61,8 @@ public class FloatingBlocksMutator : Mutator, IMutatorSlider
         int usedCells = 0;
         int spawnCap = (int)(gameManager.Cells.Length * (currentSpawnPercentage / 100));
 
-        while (usedCells < spawnCap)
+        // The share counts the whole board, so it stops early once no empty cell is left.
+        while (usedCells < spawnCap && System.Array.Exists(gameManager.Cells, cell => !cell.Counter))
         {
             int position = UnityEngine.Random.Range(0, gameManager.Cells.Length);
 

@@ -126,6 +126,11 @@ public class GameLobby : NetworkBehaviour
         ConnectedLobby = await matchmakingSystem.JoinGame(lobbyCode, lobbyPassword);
         JoiningInProgress = false;
 
+        if (ConnectedLobby == null)
+        {
+            return null;
+        }
+
         // If the join was successful, get our network id and player index, and add to it to the ConnectedPlayers database
         InitialiseNetworkVariables();
         
@@ -154,7 +159,7 @@ public class GameLobby : NetworkBehaviour
                 {PlayersNetworkIdKey, new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, matchmakingSystem.PlayerNetworkId.ToString())}
             }
         };
-        ConnectedLobby = await LobbyService.Instance.UpdatePlayerAsync(ConnectedLobby.Id, playerName, updatedPlayerOtions);
+        ConnectedLobby = await LobbyService.Instance.UpdatePlayerAsync(ConnectedLobby.Id, matchmakingSystem.PlayerId, updatedPlayerOtions);
 
         return true;
     }

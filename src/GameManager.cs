@@ -448,6 +448,9 @@ public class GameManager : NetworkBehaviour
     private void RestartGame()
     {
         whoseTurnIsIt = Cross;
+        NextPlayersTurn = Circle;
+        Turn = 0;
+        currentTurnNumber.text = Turn.ToString();
         Cross.ResetScore();
         Circle.ResetScore();
 

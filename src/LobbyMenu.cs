@@ -435,7 +435,7 @@ public class LobbyMenu : Menu {
         matchmakingSystem = MatchmakingSystem.Singleton ?? FindAnyObjectByType<MatchmakingSystem>();
         errorMessage = ErrorMessage.Singleton ?? FindAnyObjectByType<ErrorMessage>();
 
-        // These handlers are subscribed here and never removed in OnDestroy.
+        // These handlers are subscribed here and removed in OnDestroy.
         matchmakingSystem.DisconnectClient += ClearlobbyDetails;
         gameLobby.DisconnectFromLobby += DisconnectCallback;
         NetworkManager.Singleton.OnClientDisconnectCallback += AnotherClientDisconnected;
@@ -453,6 +453,10 @@ public class LobbyMenu : Menu {
         StopAllCoroutines();
 
         createLobbyCooldownCoroutine = null;
+
+        if (matchmakingSystem) { matchmakingSystem.DisconnectClient -= ClearlobbyDetails; }
+        if (gameLobby) { gameLobby.DisconnectFromLobby -= DisconnectCallback; }
+        if (NetworkManager.Singleton) { NetworkManager.Singleton.OnClientDisconnectCallback -= AnotherClientDisconnected; }
     }
 
     /// <summary>

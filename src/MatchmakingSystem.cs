@@ -167,6 +167,8 @@ public class MatchmakingSystem : NetworkBehaviour
         DisposeNetworkDriverData();
         NetworkShutdown();
 
+        // Taken off first, so a later local match does not add the handler again.
+        SceneManager.sceneLoaded -= SceneLoadEventCompleted;
         SceneManager.sceneLoaded += SceneLoadEventCompleted;
         LoadScene(gameplayScene, LoadSceneMode.Single);
     }
@@ -191,6 +193,9 @@ public class MatchmakingSystem : NetworkBehaviour
             // GetHashCode on the enum gives its underlying value (Single = 0, Additive = 1), which
             // the host maps back.
             LoadSceneServerRpc(mainMenuScene, LoadSceneMode.Single.GetHashCode(), disconnectJoiningClients);
+            // The host loads its menu offline, so the joining client leaves and loads its own.
+            DisconnectClient();
+            LoadScene(mainMenuScene, LoadSceneMode.Single);
             return;
         }
 
@@ -462,6 +467,10 @@ public class MatchmakingSystem : NetworkBehaviour
 
         if (IsHostClient)
         {
+            // Taken off first, so hosting again after leaving does not add the handlers twice.
+            NetworkManager.OnClientConnectedCallback -= AnotherClientConnected;
+            NetworkManager.OnClientDisconnectCallback -= AnotherClientDisconnected;
+            NetworkManager.SceneManager.OnLoadEventCompleted -= SceneLoadEventCompleted;
             NetworkManager.OnClientConnectedCallback += AnotherClientConnected;
             NetworkManager.OnClientDisconnectCallback += AnotherClientDisconnected;
 

@@ -27,6 +27,9 @@ public abstract class Menu : MonoBehaviour {
         ToggleState(true);
     }
     public virtual void Close() {
+        // Already inactive: returning prevents moving the menu back a second time.
+        if (!gameObject.activeSelf) { return; }
+
         if (subMenu && subMenu.gameObject.activeInHierarchy) {
             subMenu.Close();
         }

@@ -87,6 +87,7 @@ public class GameTests
         Assert.Equal(Color.grey, Play.Get<Image>("Cell 2,5").color);
         Assert.False(Play.Get<Button>("Cell 2,5").interactable);
         Assert.True(White(Play.Cell(2, 4)));
+        Assert.False(Play.Get<Button>("Cell 2,3").interactable); // unsupported: grey and locked
         Assert.Same(GM.Circle, GM.WhoseTurnIsIt);
         Assert.Equal("1", Text("Current Turn Number"));
 
@@ -271,7 +272,17 @@ public class GameTests
         host.Run("click Floating Blocks");
         Assert.Null(Find("FloatingBlock"));
         Assert.True(At(0, 5) && At(1, 5));
+
+        // A share over the empty cells fills what is left; power-ups then find no cell, and nothing hangs.
+        host.Run("slide Floating Blocks Slider 100");
+        Within(() => host.Run("click Floating Blocks"));
+        Assert.Equal(40, Cells.Count(c => c.Counter && c.Counter.CompareTag("FloatingBlock")));
+        Within(() => host.Run("click Bridge Gap", "click Bomb", "click Fling", "click Reset"));
+        Assert.Equal(string.Join(" ", Enumerable.Repeat("FloatingBlock", 42)), Tags());
     }
+
+    /// <summary>Runs the step on another thread and fails if it is not done in 20 s.</summary>
+    private static void Within(Action step) => Assert.True(System.Threading.Tasks.Task.Run(step).Wait(TimeSpan.FromSeconds(20)), "the game hung");
 
     [Fact]
     public void GravitySetsUnsupportedCountersMovingAndHeavyOnesSquash()
@@ -341,6 +352,20 @@ public class GameTests
             if (free) { Assert.Null(from.Counter); }
         }
         Assert.True(blocked > 0);
+
+        // Gravity turned on while a power-up steps down: the step is given up and the next turn is taken.
+        bool Stepping(Cell c) => c.Counter && c.Counter.CompareTag("BridgeGap") && c.Down.cell && !c.Down.cell.Counter;
+        for (int turn = 0; !Cells.Any(Stepping); turn++)
+        {
+            Assert.True(turn < 12);
+            Filler(host);
+        }
+        Cell place = Cells.Reverse().First(c => !c.Counter && White(c) && !Stepping(c.Up.cell ?? c));
+        host.Run("click " + place.name, "click Gravity", "wait 1");
+        Assert.False(Counter.AreAnyCountersMoving);
+        int turns = GM.Turn;
+        Filler(host);
+        Assert.Equal(turns + 1, GM.Turn);
     }
 
     [Fact]
@@ -377,9 +402,12 @@ public class GameTests
         Assert.Equal("BridgeGap FloatingBlock FloatingBlock FloatingBlock FloatingBlock", Tags());
         Assert.Equal(0, Borders());
         Assert.Same(GM.Cross, GM.WhoseTurnIsIt);
+        Assert.Same(GM.Circle, GM.NextPlayersTurn);
+        Assert.Equal("0", Text("Current Turn Number"));
         Assert.Equal(Alternating("cross", "circle"), Timeline());
         host.Run("click Cell 3,5");
         Assert.True(At(3, 5).CompareTag("Cross"));
+        Assert.Equal("1", Text("Current Turn Number"));
         Assert.Equal(3, Borders());
 
         // Half the board in blocks and nothing else: the new blocks may only reach the old ones' cells if those were emptied.

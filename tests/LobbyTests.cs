@@ -187,6 +187,13 @@ public class LobbyTests
         Assert.Null(Play.Find("Search Results"));
         Assert.Equal("Name: Join8", Text("Connected Lobby Name"));
         Assert.Equal(AuthenticationService.Instance.PlayerId, Text("Player 2 Name"));
+
+        // In the match (loaded as the host's scene load reaches the client), Main Menu leaves and loads the menu.
+        SceneManager.LoadScene("Game");
+        host.Run("wait 0", "click Main Menu", "wait 0");
+        Assert.Equal("Main Menu", SceneManager.GetActiveScene().name);
+        Assert.False(MatchmakingSystem.IsOnline);
+        Assert.Equal(new[] { other.HostId }, Players(other));
     }
 
     [Fact]

@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Linq;
 using TMPro;
 using Unity.Netcode;
@@ -69,6 +71,10 @@ public class MainMenuTests
         Assert.False(NetworkManager.Singleton.IsListening);
         var query = new QueryLobbiesOptions { Filters = new() { new QueryFilter(QueryFilter.FieldOptions.Name, "Local3", QueryFilter.OpOptions.EQ) } };
         Assert.Empty(LobbyService.Instance.QueryLobbiesAsync(query).Result.Results);
+        // Each load runs the lobby's Awake again, and its scene handler stays added once.
+        host.Run("click Main Menu", "click Play", "click Play Local");
+        var loaded = (Delegate)typeof(SceneManager).GetField("sceneLoaded", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Assert.Single(loaded.GetInvocationList(), handler => handler.Target == GameLobby.Singleton);
     }
 
     [Fact]

@@ -86,8 +86,8 @@ namespace MutatorNamespace
         /// <returns>True if the mutator should spawn. False if it shouldn't.</returns>
         public virtual bool ShouldSpawn()
         {
-            // The base default is not to spawn, so a mutator must override this to be spawned.
-            return false;
+            // The base default is to spawn; a mutator with spawning requirements overrides this.
+            return true;
         }
 
         /// <summary>
