@@ -396,15 +396,19 @@ public class GameLobby : NetworkBehaviour
 
     private void InitialiseNetworkVariables()
     {
-        // Disconnect Client Event
+        // Disconnect Client Event (taken off first, so hosting or joining again adds each handler once)
         if (matchmakingSystem)
         {
+            matchmakingSystem.DisconnectClient -= ThisClientDisconnected;
             matchmakingSystem.DisconnectClient += ThisClientDisconnected;
         }
 
         // Bounce info from NetworkManager to prevent breakage when NetworkManager is destroyed
         if (NetworkManager)
         {
+            NetworkManager.OnClientConnectedCallback -= AnotherClientConnected;
+            NetworkManager.OnClientDisconnectCallback -= AnotherClientDisconnected;
+            NetworkManager.SceneManager.OnLoadEventCompleted -= CompletedLoadingScene;
             NetworkManager.OnClientConnectedCallback += AnotherClientConnected;
             NetworkManager.OnClientDisconnectCallback += AnotherClientDisconnected;
 
