@@ -561,7 +561,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
 
                 float dotProductRight = Vector2.Dot(tetherDirection, Vector2.right);
                 bool connectionRight = false;
-                bool connnectionLeft = false;
+                bool connectionLeft = false;
 
                 if (dotProductRight < 0)
                 {
@@ -569,7 +569,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
                 }
                 else
                 {
-                    connnectionLeft = true;
+                    connectionLeft = true;
                 }
 
                 // A rope pointing straight up holds the counter only within its stretch allowance.
@@ -580,7 +580,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
                 // A sideways or downward rope holds the counter when the neighbour on that side,
                 // at the counter's last tile, is the edge or occupied.
                 if (isStraightDown || isStraightUpLeaningDown || (dotProduct <= 0 && ((onTop && connectionRight && (counter.MostRecentParentTile.Right.cell == null || counter.MostRecentParentTile.Right.cell.Counter))
-                    || (onTop && connnectionLeft && (counter.MostRecentParentTile.Left.cell == null || counter.MostRecentParentTile.Left.cell.Counter)))))
+                    || (onTop && connectionLeft && (counter.MostRecentParentTile.Left.cell == null || counter.MostRecentParentTile.Left.cell.Counter)))))
                 {
                     // A tether that is not hanging straight from above holds this counter in place
                     if (dotProduct != 1)
@@ -632,7 +632,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
 
             // A counter below also stops the fall, unless it is not roped and this counter would
             // squash it, or it is roped and still moving.
-            if (HeldInPlaceByTethers || (countersBelow && (!downCounterIsConnected && !counter.ShouldSquahCounterBelow() || downCounterIsConnected && !countersBelow.IsMoving)))
+            if (HeldInPlaceByTethers || (countersBelow && (!downCounterIsConnected && !counter.ShouldSquashCounterBelow() || downCounterIsConnected && !countersBelow.IsMoving)))
             {
                 return false;
             }

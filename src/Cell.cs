@@ -57,11 +57,11 @@ public partial class Cell : MonoBehaviour
     public ref AdjacentCell DownRight => ref adjacentCells[7];
 
     /// <summary>
-    /// The grestest distance between this cell and one that spawns wtihin the grid it resides in.
+    /// The greatest distance between this cell and one that spawns within the grid it resides in.
     /// </summary>
-    public static float GrestestDistanceToAdjacentTile { get; private set; }
+    public static float GreatestDistanceToAdjacentTile { get; private set; }
     /// <summary>
-    /// The smallest distance between this cell and one that spawns wtihin the grid it resides in.
+    /// The smallest distance between this cell and one that spawns within the grid it resides in.
     /// </summary>
     public static float SmallestDistanceToAdjacentTile { get; private set; }
 
@@ -177,8 +177,8 @@ public partial class Cell : MonoBehaviour
     {
         // Zero means not yet measured; once any cell with an up-right neighbour sets it, the
         // shared static stays fixed for every cell.
-        if (GrestestDistanceToAdjacentTile == 0 && UpRight.cell) //If the distance to an adjacent cell is 0, we need to calculate it.
-            GrestestDistanceToAdjacentTile = Vector3.Distance(transform.position, UpRight.cell.transform.position); //Calculate distance between this one and an adjacent cell
+        if (GreatestDistanceToAdjacentTile == 0 && UpRight.cell) //If the distance to an adjacent cell is 0, we need to calculate it.
+            GreatestDistanceToAdjacentTile = Vector3.Distance(transform.position, UpRight.cell.transform.position); //Calculate distance between this one and an adjacent cell
         
         if(SmallestDistanceToAdjacentTile == 0 && Up.cell) //If the distance to an adjacent cell is 0, we need to calculate it.
             SmallestDistanceToAdjacentTile = Vector3.Distance(transform.position, Up.cell.transform.position); //Calculate distance between this one and an adjacent cell

@@ -134,7 +134,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
     protected float lerpTotal = 0.0f;
     protected const float maximumLerpTotal = 1.0f;
     protected const float minimumLerpTotal = 0.0f;
-    protected Coroutine lerpToPoisitionCoroutine = null;
+    protected Coroutine lerpToPositionCoroutine = null;
     /// <summary>
     /// This is the registry of live counters. A counter is added in Awake and removed in OnDestroy.
     /// HaveAllCountersStoppedMoving and DestroyAllCounters read from it.
@@ -396,7 +396,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
         ChangeMovementType(movementState.Value, MovementType.LerpingKinematic);
         trailRenderer.emitting = true;
         // The lerp runs as a coroutine so it can be stopped by ResetLerping.
-        lerpToPoisitionCoroutine = StartCoroutine(LerpToPosition());
+        lerpToPositionCoroutine = StartCoroutine(LerpToPosition());
     }
 
     IEnumerator LerpToPosition()
@@ -472,7 +472,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
         gameManager.UpdateTileStates();
     }
 
-    public bool ShouldSquahCounterBelow()
+    public bool ShouldSquashCounterBelow()
     {
         // A counter squashes the one below only under gravity. The counter below must be a
         // stationary non-player counter, and this counter's stationary mass must be strictly
@@ -507,7 +507,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
         {
             return true;
         }
-        else if (ShouldSquahCounterBelow())
+        else if (ShouldSquashCounterBelow())
         {
             return true;
         }
@@ -589,10 +589,10 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
         lerpTotal = 0.0f;
         startingLerpPosition = Vector3.zero;
         targetLerpPosition = Vector3.zero;
-        if (lerpToPoisitionCoroutine != null)
+        if (lerpToPositionCoroutine != null)
         {
-            StopCoroutine(lerpToPoisitionCoroutine);
-            lerpToPoisitionCoroutine = null;
+            StopCoroutine(lerpToPositionCoroutine);
+            lerpToPositionCoroutine = null;
         }
         var assignmentTile = previousParentTile ?? mostRecentParentTile;
         if (assignmentTile != null)
@@ -654,7 +654,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
                 }
                 break;
             case MovementType.MovingDynamic:
-                if (ShouldSquahCounterBelow())
+                if (ShouldSquashCounterBelow())
                 {
                     // The counter below is squashed before the landing check, so the falling
                     // counter can continue into the freed cell.

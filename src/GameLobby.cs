@@ -48,7 +48,7 @@ public class GameLobby : NetworkBehaviour
     public bool IsReady { get; private set; } = false;
     
     // When the main scene has loaded, instruct it to read the lobby and spawn players as necessary
-    private bool loadingNextSceme = false;
+    private bool loadingNextScene = false;
     private bool isDisconnecting = false;
     private bool isDestroyed = false;
 
@@ -151,7 +151,7 @@ public class GameLobby : NetworkBehaviour
         }
         
         // Update our player name in the lobby
-        UpdatePlayerOptions updatedPlayerOtions = new UpdatePlayerOptions()
+        UpdatePlayerOptions updatedPlayerOptions = new UpdatePlayerOptions()
         {
             Data = new Dictionary<string, PlayerDataObject>()
             {
@@ -159,7 +159,7 @@ public class GameLobby : NetworkBehaviour
                 {PlayersNetworkIdKey, new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, matchmakingSystem.PlayerNetworkId.ToString())}
             }
         };
-        ConnectedLobby = await LobbyService.Instance.UpdatePlayerAsync(ConnectedLobby.Id, matchmakingSystem.PlayerId, updatedPlayerOtions);
+        ConnectedLobby = await LobbyService.Instance.UpdatePlayerAsync(ConnectedLobby.Id, matchmakingSystem.PlayerId, updatedPlayerOptions);
 
         return true;
     }
@@ -630,7 +630,7 @@ public class GameLobby : NetworkBehaviour
 
     private void CheckEveryoneIsReady()
     {
-        if (loadingNextSceme || !MatchmakingSystem.IsHostClient || !lobbyMenu)
+        if (loadingNextScene || !MatchmakingSystem.IsHostClient || !lobbyMenu)
         {
             return;
         }
@@ -653,9 +653,9 @@ public class GameLobby : NetworkBehaviour
         }
 
         // If all ready, move two both players to the match scene and disconnect from the lobby
-        if (!loadingNextSceme & allReady)
+        if (!loadingNextScene & allReady)
         {
-            loadingNextSceme = matchmakingSystem.PlayOnlineMatch();
+            loadingNextScene = matchmakingSystem.PlayOnlineMatch();
         }
     }
     
@@ -669,7 +669,7 @@ public class GameLobby : NetworkBehaviour
 
         Awake();    // Assign MatchmakingSystem.Singleton
         Start();    // Lobby load logic
-        loadingNextSceme = false;
+        loadingNextScene = false;
     }
 
     private void CompletedLoadingScene(string sceneName, LoadSceneMode loadSceneMode, List<ulong> clientsCompleted, List<ulong> clientsTimedOut)
@@ -678,7 +678,7 @@ public class GameLobby : NetworkBehaviour
         Start();    // Lobby load logic
         ResetReadyState();
 
-        loadingNextSceme = false;
+        loadingNextScene = false;
     }
 
 
@@ -695,8 +695,8 @@ public class GameLobby : NetworkBehaviour
         bool hasFraction = stringToConvert.Contains('.');
         string[] stringParts = stringToConvert.Split('.');
 
-        int wholeNubmer = ConvertStringToInt(stringParts[0]);
-        float numberToReturn = (float)wholeNubmer;
+        int wholeNumber = ConvertStringToInt(stringParts[0]);
+        float numberToReturn = (float)wholeNumber;
 
         if (hasFraction)
         {

@@ -436,7 +436,7 @@ public class LobbyMenu : Menu {
         errorMessage = ErrorMessage.Singleton ?? FindAnyObjectByType<ErrorMessage>();
 
         // These handlers are subscribed here and removed in OnDestroy.
-        matchmakingSystem.DisconnectClient += ClearlobbyDetails;
+        matchmakingSystem.DisconnectClient += ClearLobbyDetails;
         gameLobby.DisconnectFromLobby += DisconnectCallback;
         NetworkManager.Singleton.OnClientDisconnectCallback += AnotherClientDisconnected;
     }
@@ -454,7 +454,7 @@ public class LobbyMenu : Menu {
 
         createLobbyCooldownCoroutine = null;
 
-        if (matchmakingSystem) { matchmakingSystem.DisconnectClient -= ClearlobbyDetails; }
+        if (matchmakingSystem) { matchmakingSystem.DisconnectClient -= ClearLobbyDetails; }
         if (gameLobby) { gameLobby.DisconnectFromLobby -= DisconnectCallback; }
         if (NetworkManager.Singleton) { NetworkManager.Singleton.OnClientDisconnectCallback -= AnotherClientDisconnected; }
     }
@@ -541,7 +541,7 @@ public class LobbyMenu : Menu {
     /// <summary>
     /// Resets both slots because the lobby view only ever has two.
     /// </summary>
-    private void ClearlobbyDetails() {
+    private void ClearLobbyDetails() {
         lobbyTextInputField.text = "";
         connectedLobbyName.text = "";
         connectedLobbyPassword.text = "";

@@ -182,14 +182,14 @@ public class Player : NetworkBehaviour
     }
   }
 
-  public bool UsePowerUp(int pressedTile, ref bool placeCunterAfterUse)
+  public bool UsePowerUp(int pressedTile, ref bool placeCounterAfterUse)
   {
     if ((SelectedPowerUp == null) || (PowerUps[selectedPowerUpIndex] == null))
     {
       return false;
     }
     
-    bool validMutation = PowerUps[selectedPowerUpIndex].Use(pressedTile, ref placeCunterAfterUse);
+    bool validMutation = PowerUps[selectedPowerUpIndex].Use(pressedTile, ref placeCounterAfterUse);
 
     if (validMutation == false)
     {
