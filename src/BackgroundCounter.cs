@@ -61,8 +61,8 @@ public class BackgroundCounter : MonoBehaviour
 
             // Range with int bounds excludes 2, so this is a coin flip between growing first and
             // shrinking first.
-            int num = UnityEngine.Random.Range(0,2);
-            if (num > 0) //Start on min
+            int coinFlip = UnityEngine.Random.Range(0,2);
+            if (coinFlip > 0) //Start on min
             {
                 enlarge = false;
                 shrink = true;

@@ -512,7 +512,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
 
             bool shouldFall = true;
             int anchoredTethers = 0;
-            Counter countersBelow = counter.ParentTile?.Down.cell?.Counter;
+            Counter counterBelow = counter.ParentTile?.Down.cell?.Counter;
             bool downCounterIsConnected = false;
 
             // Each call starts the held state from false and rebuilds it, and tethered partners
@@ -532,7 +532,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
                     tetherDirection = -Tethers[i].DirectionToOrigin;
                     heldInPlace = Tethers[i].originCounter.GetComponent<ITether>().HeldInPlaceByTethers;
 
-                    if (countersBelow && countersBelow == Tethers[i].originCounter)
+                    if (counterBelow && counterBelow == Tethers[i].originCounter)
                     {                         
                         downCounterIsConnected = true;
                     }
@@ -541,7 +541,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
                 {
                     heldInPlace = Tethers[i].connectedCounter.GetComponent<ITether>().HeldInPlaceByTethers;
 
-                    if (countersBelow && countersBelow == Tethers[i].connectedCounter)
+                    if (counterBelow && counterBelow == Tethers[i].connectedCounter)
                     {
                         downCounterIsConnected = true;
                     }
@@ -632,7 +632,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
 
             // A counter below also stops the fall, unless it is not roped and this counter would
             // squash it, or it is roped and still moving.
-            if (HeldInPlaceByTethers || (countersBelow && (!downCounterIsConnected && !counter.ShouldSquashCounterBelow() || downCounterIsConnected && !countersBelow.IsMoving)))
+            if (HeldInPlaceByTethers || (counterBelow && (!downCounterIsConnected && !counter.ShouldSquashCounterBelow() || downCounterIsConnected && !counterBelow.IsMoving)))
             {
                 return false;
             }

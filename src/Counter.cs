@@ -220,9 +220,9 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
 
     public static void DeactivateAllPlayerCounters()
     {
-        var allCounters = FindObjectsByType<Counter>(FindObjectsSortMode.InstanceID);
+        var counters = FindObjectsByType<Counter>(FindObjectsSortMode.InstanceID);
 
-        foreach (var counter in allCounters)
+        foreach (var counter in counters)
         {
             if (counter.CompareTag("Cross") || counter.CompareTag("Circle"))
             {

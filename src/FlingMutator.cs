@@ -147,20 +147,20 @@ public class FlingMutator : Mutator, IInteractiveMutator
 
         base.GenerateCounters();
 
-        if (System.Array.TrueForAll(gameManager.Cells, tile => tile.Counter)) return;
-        int cell = UnityEngine.Random.Range(0, gameManager.Cells.Length);
-        while (gameManager.Cells[cell].Counter)
+        if (System.Array.TrueForAll(gameManager.Cells, cell => cell.Counter)) return;
+        int cellIndex = UnityEngine.Random.Range(0, gameManager.Cells.Length);
+        while (gameManager.Cells[cellIndex].Counter)
         {
-            cell = UnityEngine.Random.Range(0, gameManager.Cells.Length);
+            cellIndex = UnityEngine.Random.Range(0, gameManager.Cells.Length);
         }
 
-        flingCounter = Instantiate(flingCounterPrefab, gameManager.Cells[cell].transform.position + Vector3.back, Quaternion.identity).GetComponent<FlingCounter>();
+        flingCounter = Instantiate(flingCounterPrefab, gameManager.Cells[cellIndex].transform.position + Vector3.back, Quaternion.identity).GetComponent<FlingCounter>();
         hasFlingSpawned = true;
         if (MatchmakingSystem.IsHostClient)
         {
             flingCounter.GetComponent<NetworkObject>().Spawn(true);
         }
-        flingCounter.AssignToTile(cell);
+        flingCounter.AssignToTile(cellIndex);
     }
 
     public void StopFlinging()

@@ -660,7 +660,7 @@ public class GameLobby : NetworkBehaviour
     }
     
     // Triggered when network manager has switch scenes
-    private void CompletedLoadingScene(Scene arg0, LoadSceneMode arg1)
+    private void CompletedLoadingScene(Scene loadedScene, LoadSceneMode loadSceneMode)
     {
         if (MatchmakingSystem.IsOnline)
         {

@@ -130,11 +130,11 @@ public class GameManager : NetworkBehaviour
                     cgCopy[i].CopyTo(cellGroups[i], 0);
                 }
 
-                var cindex = cellGroups.Length - 1;
-                cellGroups[cindex] = new Cell[2];
+                var newGroupIndex = cellGroups.Length - 1;
+                cellGroups[newGroupIndex] = new Cell[2];
 
-                cellGroups[cindex][0] = cell;
-                cell.GroupIndex = cindex;
+                cellGroups[newGroupIndex][0] = cell;
+                cell.GroupIndex = newGroupIndex;
                 return;
             }
             else
@@ -153,10 +153,10 @@ public class GameManager : NetworkBehaviour
                         }
                         if (cellGroups[i][j] && cellGroups[i][j].Index == neighbouringCell.GetComponent<Cell>().Index)
                         {
-                            var oIndex = GetFirstFreeIndex(cellGroups[i]);
-                            if (oIndex != -1)
+                            var freeIndex = GetFirstFreeIndex(cellGroups[i]);
+                            if (freeIndex != -1)
                             {
-                                cellGroups[i][oIndex] = cell;
+                                cellGroups[i][freeIndex] = cell;
                                 cell.GroupIndex = i;
                                 return;
                             }

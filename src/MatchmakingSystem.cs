@@ -798,7 +798,7 @@ public class MatchmakingSystem : NetworkBehaviour
     /// Handles only offline loads through Unity's SceneManager; online loads arrive through the
     /// network scene manager's overload instead.
     /// </summary>
-    private void SceneLoadEventCompleted(Scene arg0, LoadSceneMode arg1)
+    private void SceneLoadEventCompleted(Scene loadedScene, LoadSceneMode loadSceneMode)
     {
         if (IsOnline)
         {
@@ -811,7 +811,7 @@ public class MatchmakingSystem : NetworkBehaviour
         Awake();
         Start();
 
-        SceneLoadEventCompleted(arg0.name);
+        SceneLoadEventCompleted(loadedScene.name);
     }
 
     private void SceneLoadEventCompleted(string loadedScenesName, LoadSceneMode loadSceneMode, List<ulong> clientsCompleted, List<ulong> clientsTimedOut)
