@@ -158,8 +158,7 @@ public class BombMutator : MutatorNamespace.Mutator, MutatorNamespace.IInteracti
         }
 
         // If the location is available, place the bomb
-        GameObject tempCounter = Instantiate(bombCounterPrefab, gameManager.Cells[randomWhiteTileIndex].transform.position + Vector3.back, Quaternion.identity);
-        bombCounter = tempCounter.GetComponent<Counter>();
+        bombCounter = Instantiate(bombCounterPrefab, gameManager.Cells[randomWhiteTileIndex].transform.position + Vector3.back, Quaternion.identity).GetComponent<Counter>();
 
         // Only the host spawns the network object, so clients receive it through replication
         // instead of creating a copy.
@@ -211,10 +210,10 @@ public class BombMutator : MutatorNamespace.Mutator, MutatorNamespace.IInteracti
         List<Cell> cells = new List<Cell>
         {
             gameManager.Cells[centralTileIndex],
-            gameManager.Cells[centralTileIndex].GetComponent<Cell>().Up.cell,
-            gameManager.Cells[centralTileIndex].GetComponent<Cell>().Left.cell,
-            gameManager.Cells[centralTileIndex].GetComponent<Cell>().Down.cell,
-            gameManager.Cells[centralTileIndex].GetComponent<Cell>().Right.cell
+            gameManager.Cells[centralTileIndex].Up.cell,
+            gameManager.Cells[centralTileIndex].Left.cell,
+            gameManager.Cells[centralTileIndex].Down.cell,
+            gameManager.Cells[centralTileIndex].Right.cell
         };
 
         foreach (Cell cell in cells)

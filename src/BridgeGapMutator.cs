@@ -172,8 +172,7 @@ public class BridgeGapMutator : MutatorNamespace.Mutator, MutatorNamespace.IInte
         gameManager.Cells[randomWhiteTileIndex].GetComponent<Button>().interactable = true;
 
         // If the location is available, place the bridge gap counter
-        GameObject tempCounter = Instantiate(bridgeGapPrefab, gameManager.Cells[randomWhiteTileIndex].transform.position + Vector3.back, Quaternion.identity);
-        Counter counter = tempCounter.GetComponent<Counter>();
+        Counter counter = Instantiate(bridgeGapPrefab, gameManager.Cells[randomWhiteTileIndex].transform.position + Vector3.back, Quaternion.identity).GetComponent<Counter>();
 
         if (MatchmakingSystem.IsHostClient)
             counter.GetComponent<NetworkObject>().Spawn(true);

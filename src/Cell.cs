@@ -155,7 +155,7 @@ public partial class Cell : MonoBehaviour
         {
             // Fling needs its target variables set from this cell before the server request is
             // sent.
-            if((gameManager.WhoseTurnIsIt.SelectedPowerUp as FlingMutator)!= null)
+            if (gameManager.WhoseTurnIsIt.SelectedPowerUp is FlingMutator)
             {
                 mutatorManager.FlingPowerUp.GetFlingVariables(Index);
             }

@@ -548,8 +548,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
     public void PlaySpawnSound()
     {
         audioSource.clip = spawnSound;
-        float sfxVol = OptionsMenu.SFXVolume;
-        audioSource.volume = sfxVol;
+        audioSource.volume = OptionsMenu.SFXVolume;
         audioSource.Play();
     }
 

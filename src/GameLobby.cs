@@ -303,8 +303,7 @@ public class GameLobby : NetworkBehaviour
             }
             else if (!ConnectedPlayers.ContainsKey(networkId))
             {
-                int playerIndex = i;
-                ConnectedPlayers.Add(networkId, playerIndex);
+                ConnectedPlayers.Add(networkId, i);
             }
         }
 
@@ -696,7 +695,7 @@ public class GameLobby : NetworkBehaviour
         string[] stringParts = stringToConvert.Split('.');
 
         int wholeNumber = ConvertStringToInt(stringParts[0]);
-        float numberToReturn = (float)wholeNumber;
+        float numberToReturn = wholeNumber;
 
         if (hasFraction)
         {

@@ -151,7 +151,7 @@ public class GameManager : NetworkBehaviour
                         {
                             continue;
                         }
-                        if (cellGroups[i][j] && cellGroups[i][j].Index == neighbouringCell.GetComponent<Cell>().Index)
+                        if (cellGroups[i][j] && cellGroups[i][j].Index == neighbouringCell.Index)
                         {
                             var freeIndex = GetFirstFreeIndex(cellGroups[i]);
                             if (freeIndex != -1)
@@ -396,7 +396,7 @@ public class GameManager : NetworkBehaviour
         foreach (var item in cellObjects)
         {
             Cells[index] = item.GetComponent<Cell>();
-            Cells[index].GetComponent<Cell>().Index = index;
+            Cells[index].Index = index;
             ++index;
         }
 
@@ -613,7 +613,7 @@ public class GameManager : NetworkBehaviour
 
     private void PlacePlayerCounter(int playerCounterTileIndex)
     {
-        Counter c = Instantiate(WhoseTurnIsIt.Counter, (Vector3)Cells[playerCounterTileIndex].transform.position + (Vector3.back), Quaternion.identity).GetComponent<Counter>();
+        Counter c = Instantiate(WhoseTurnIsIt.Counter, Cells[playerCounterTileIndex].transform.position + Vector3.back, Quaternion.identity).GetComponent<Counter>();
         
         if (MatchmakingSystem.IsHostClient)
         {

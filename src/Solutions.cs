@@ -49,7 +49,7 @@ public class Solutions : NetworkBehaviour
 
         // Four directions are enough because each line is walked both ways from the tile, covering
         // all eight neighbours.
-        Cell.AdjacentCell[] directionsToCheck = new Cell.AdjacentCell[4] { tile.GetComponent<Cell>().UpLeft, tile.GetComponent<Cell>().Up, tile.GetComponent<Cell>().UpRight, tile.GetComponent<Cell>().Left };
+        Cell.AdjacentCell[] directionsToCheck = new Cell.AdjacentCell[4] { tile.UpLeft, tile.Up, tile.UpRight, tile.Left };
         List<int> newScoringIndexes = new List<int>();
 
         ScoringMoveType scoreType = ScoringMoveType.NoScore;

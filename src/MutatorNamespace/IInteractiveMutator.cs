@@ -134,8 +134,7 @@ namespace MutatorNamespace
             source.clip = soundToPlay;
             // Volume is read from the options on every play, so changing the SFX setting affects
             // the next sound.
-            float currentVolume = OptionsMenu.SFXVolume;
-            source.volume = currentVolume;
+            source.volume = OptionsMenu.SFXVolume;
             source.Play();
         }
 
