@@ -16,7 +16,7 @@ public partial class Cell : MonoBehaviour
     /// Slots follow the CellID order, so adjacentCells[(int)id] is the neighbour in that direction;
     /// the ref properties below alias these slots.
     /// </summary>
-    private AdjacentCell[] adjacentCells = new AdjacentCell[8];
+    private AdjacentCell[] adjacentCells = new AdjacentCell[(int)CellID.Count];
     /// <summary>The cells that lay adjacent to this one on the grid.</summary>
     public AdjacentCell[] AdjacentCells
     {
@@ -26,35 +26,35 @@ public partial class Cell : MonoBehaviour
     /// <summary>
     /// Get the top-left cell that is adjacent to this one on the grid.
     /// </summary>
-    public ref AdjacentCell UpLeft => ref adjacentCells[0];
+    public ref AdjacentCell UpLeft => ref adjacentCells[(int)CellID.UpLeft];
     /// <summary>
     /// Get the upwards pointing cell that is adjacent to this one on the grid.
     /// </summary>
-    public ref AdjacentCell Up => ref adjacentCells[1];
+    public ref AdjacentCell Up => ref adjacentCells[(int)CellID.Up];
     /// <summary>
     /// Get the top-right cell that is adjacent to this one on the grid.
     /// </summary>
-    public ref AdjacentCell UpRight => ref adjacentCells[2];
+    public ref AdjacentCell UpRight => ref adjacentCells[(int)CellID.UpRight];
     /// <summary>
     /// Get the left-facing cell that is adjacent to this one on the grid.
     /// </summary>
-    public ref AdjacentCell Left => ref adjacentCells[3];
+    public ref AdjacentCell Left => ref adjacentCells[(int)CellID.Left];
     /// <summary>
     /// Get the right-facing cell that is adjacent to this one on the grid.
     /// </summary>
-    public ref AdjacentCell Right => ref adjacentCells[4];
+    public ref AdjacentCell Right => ref adjacentCells[(int)CellID.Right];
     /// <summary>
     /// Get the bottom-left cell that is adjacent to this one on the grid.
     /// </summary>
-    public ref AdjacentCell DownLeft => ref adjacentCells[5];
+    public ref AdjacentCell DownLeft => ref adjacentCells[(int)CellID.DownLeft];
     /// <summary>
     /// Get the downwards-pointing cell that is adjacent to this one on the grid.
     /// </summary>
-    public ref AdjacentCell Down => ref adjacentCells[6];
+    public ref AdjacentCell Down => ref adjacentCells[(int)CellID.Down];
     /// <summary>
     /// Get the bottom-right cell that is adjacent to this one on the grid.
     /// </summary>
-    public ref AdjacentCell DownRight => ref adjacentCells[7];
+    public ref AdjacentCell DownRight => ref adjacentCells[(int)CellID.DownRight];
 
     /// <summary>
     /// The greatest distance between this cell and one that spawns within the grid it resides in.

@@ -131,7 +131,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
     protected float lerpSpeed = 2.0f;
     protected Vector3 startingLerpPosition = Vector3.zero;
     protected Vector3 targetLerpPosition = Vector3.zero;
-    protected float lerpTotal = 0.0f;
+    protected float lerpTotal = minimumLerpTotal;
     protected const float maximumLerpTotal = 1.0f;
     protected const float minimumLerpTotal = 0.0f;
     protected Coroutine lerpToPositionCoroutine = null;
@@ -585,7 +585,7 @@ public class Counter : NetworkBehaviour, FlingMutator.IFlingable, BridgeGapMutat
     void ResetLerping()
     {
         isLerping = false;
-        lerpTotal = 0.0f;
+        lerpTotal = minimumLerpTotal;
         startingLerpPosition = Vector3.zero;
         targetLerpPosition = Vector3.zero;
         if (lerpToPositionCoroutine != null)

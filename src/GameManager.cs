@@ -692,7 +692,7 @@ public class GameManager : NetworkBehaviour
                     continue;
                 }
 
-                for (int k = 0; k < 8; k++)
+                for (int k = 0; k < (int)Cell.CellID.Count; k++)
                 {
                     Cell adjacentCell = cellGroups[i][j].AdjacentCells[k].cell;
                     if (adjacentCell == null)

@@ -82,7 +82,7 @@ public class Player : NetworkBehaviour
   private GameManager gameManager = null;
 
 
-  private IInteractiveMutator[] collectedPowerUps = new IInteractiveMutator[3];
+  private IInteractiveMutator[] collectedPowerUps = new IInteractiveMutator[(int)Mutator.InteractiveTypes.Count];
   public IInteractiveMutator[] PowerUps { get => collectedPowerUps; private set { } }
   // -1 value = no power up selected.
   private int selectedPowerUpIndex = -1;
@@ -214,7 +214,7 @@ public class Player : NetworkBehaviour
 
     if (powerUpIndex == -1)
     {
-      collectedPowerUps = new IInteractiveMutator[3];
+      collectedPowerUps = new IInteractiveMutator[(int)Mutator.InteractiveTypes.Count];
       selectedPowerUpIndex = -1;
 
       if (MatchmakingSystem.IsJoiningClient == false)

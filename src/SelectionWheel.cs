@@ -22,7 +22,7 @@ public class SelectionWheel : NetworkBehaviour
     /// <summary>
     /// Sized for three power-ups; a PowerUpIndex of 3 or more would overflow this array.
     /// </summary>
-    private Image[] optionIcons = new Image[3];
+    private Image[] optionIcons = new Image[(int)Mutator.InteractiveTypes.Count];
     private IInteractiveMutator selectedOption = null;
     private GameManager gameManager = null;
     private MutatorManager mutatorManager = null;

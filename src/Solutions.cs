@@ -172,7 +172,7 @@ public class Solutions : NetworkBehaviour
 
         int lastIndexInOppositeDirection = pressedTileIndex;
 
-        if ((int)searchDirection >= 0 && (int)searchDirection < 8)
+        if ((int)searchDirection >= 0 && (int)searchDirection < (int)Cell.CellID.Count)
             lastIndexInOppositeDirection = LastIndexInLine(pressedTileIndex, searchDirection, counterToSearchFor);
 
         AggregateCounters(startingSearchIndex, lastIndexInOppositeDirection, searchDirection, registerBlocking, out foundDifferentCounter, out scoringIndexes, counterToSearchFor);

@@ -282,13 +282,13 @@ public class Timeline : NetworkBehaviour
         eventGroup.Add(CreateChangeTurnEvent(nextTurnsPlayerIndex));
 
         // Bridge Gap
-        eventGroup.Add(CreatePowerUpSpawnEvent(mutatorManager.BridgeGapPowerUp.ShouldSpawn(), mutatorManager.BridgeGapPowerUp.Name, 3, mutatorManager.BridgeGapPowerUp.GenerateCounters));
+        eventGroup.Add(CreatePowerUpSpawnEvent(mutatorManager.BridgeGapPowerUp.ShouldSpawn(), mutatorManager.BridgeGapPowerUp.Name, (int)IconTypes.BridgeGap, mutatorManager.BridgeGapPowerUp.GenerateCounters));
 
         // Bomb
-        eventGroup.Add(CreatePowerUpSpawnEvent(mutatorManager.BombPowerUp.ShouldSpawn(), mutatorManager.BombPowerUp.Name, 4, mutatorManager.BombPowerUp.GenerateCounters));
+        eventGroup.Add(CreatePowerUpSpawnEvent(mutatorManager.BombPowerUp.ShouldSpawn(), mutatorManager.BombPowerUp.Name, (int)IconTypes.Bomb, mutatorManager.BombPowerUp.GenerateCounters));
 
         // Fling
-        eventGroup.Add(CreatePowerUpSpawnEvent(mutatorManager.FlingPowerUp.ShouldSpawn(), mutatorManager.FlingPowerUp.Name, 5, mutatorManager.FlingPowerUp.GenerateCounters));
+        eventGroup.Add(CreatePowerUpSpawnEvent(mutatorManager.FlingPowerUp.ShouldSpawn(), mutatorManager.FlingPowerUp.Name, (int)IconTypes.Fling, mutatorManager.FlingPowerUp.GenerateCounters));
 
 
         // Remove nulls from the list (it's just easier to add nulls first to read from, so we check for nulls afterwards)
