@@ -38,18 +38,17 @@ public class FlingCounter : Counter
     }
 
     /// <summary>
-    /// Contacts are only passed to the base handler when neither match setup nor a fling is in
+    /// Contacts are only passed to the base handler on the host or offline while no fling is in
     /// progress; otherwise they are dropped rather than queued.
     /// </summary>
     protected override void OnTriggerEnter2D(Collider2D other)
     {
-        // Ignore all collisions while setting up the match.
-        // Prevents duplicates from appearing after catching a leech.
+        // A joining client takes its counters' cells from the host.
         if (MatchmakingSystem.IsJoiningClient)
         {
 
         }
-        // Avoid exceeding the board's terrarium limit if there's any fling-time left.
+        // While a fling is in progress, this counter claims no cell.
         else if (!flingMutator.FlingInProgress)
         {
             base.OnTriggerEnter2D(other);

@@ -170,10 +170,8 @@ public class GameManager : NetworkBehaviour
                             }
                         }
                     }
-                    ;
                 }
             }
-            ;
         }
     }
 
