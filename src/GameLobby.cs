@@ -115,7 +115,7 @@ public class GameLobby : NetworkBehaviour
     }
 
     // Called when a client hooks up to a join code to a host, and they are connected via a local NetworkManager Client
-    public async Task<Lobby> JoinGame(string lobbyCode, string lobbyPassword)
+    public async Task<Lobby> JoinGame(string lobbyId, string lobbyPassword)
     {
         if (JoiningInProgress)     // Prevent thread race conditions on the same client from creating multiple lobbies
         {
@@ -123,7 +123,7 @@ public class GameLobby : NetworkBehaviour
         }
 
         JoiningInProgress = true;
-        ConnectedLobby = await matchmakingSystem.JoinGame(lobbyCode, lobbyPassword);
+        ConnectedLobby = await matchmakingSystem.JoinGame(lobbyId, lobbyPassword);
         JoiningInProgress = false;
 
         if (ConnectedLobby == null)

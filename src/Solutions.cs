@@ -117,7 +117,7 @@ public class Solutions : NetworkBehaviour
 
             // A line already registered (its indexes begin with a stored line's) is not scored
             // again.
-            if (!ArraysEqual(allRegisteredScoringIndexes.ToArray(), scoringIndexes.ToArray()) && OnScore(tile.Counter.Owner.Name.ToString(), scoringIndexes, foundDifferentCounter, out lineScoreType))
+            if (!StartsWithAnyLine(allRegisteredScoringIndexes.ToArray(), scoringIndexes.ToArray()) && OnScore(tile.Counter.Owner.Name.ToString(), scoringIndexes, foundDifferentCounter, out lineScoreType))
             {
                 newScoringIndexes.AddRange(scoringIndexes);
                 allRegisteredScoringIndexes.Add(scoringIndexes.ToArray());
@@ -258,11 +258,11 @@ public class Solutions : NetworkBehaviour
     /// True when a stored line's indexes are a prefix of sequence; e.g. stored [3,4,5,6] matches
     /// [3,4,5,6,7] but not [4,5,6,7].
     /// </summary>
-    private static bool ArraysEqual(int[][] collections, int[] sequence)
+    private static bool StartsWithAnyLine(int[][] lines, int[] sequence)
     {
         bool foundLine = true; // Evaluating once at the end of the loop means the loop is forced to go through all available solutions, even if one is found. We don't want that and this is much cleaner.
 
-        foreach (var scoreLine in collections)
+        foreach (var scoreLine in lines)
         {
             foundLine = true;
             for (int i = 0; i < scoreLine.Length; i++)
